@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Text;
 using System.Collections.Generic;
 using Obnotra.Lxi.Communication;
-using Obnotra.Lxi.Communication.Filters;
 using Obnotra.Lxi.Pi743.Interop;
 
 namespace Obnotra.Lxi.Pi743
@@ -121,13 +120,13 @@ namespace Obnotra.Lxi.Pi743
 
                 foreach (PsuCard Card in this.Cards)
                 {
-                    if (Card.Info.Bus == Bus
-                        && Card.Info.Device == Device)
+                    if (((PsuCardInfo)Card.Info).Bus == Bus
+                        && ((PsuCardInfo)Card.Info).Device == Device)
                     {
                         // Only the first card whose bus and device both match is opened, with
                         // exclusive access, and the method returns at once. Any other cards stay
                         // loaded but unopened.
-                        Card.Open(AccessType.Exclusive);
+                        Card.Open(AccessType.AccessExclusive);
                         return;
                     }
                 }
@@ -413,7 +412,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_CLEAR_OVER_CURRENT_STATUS, cardHandle);
+                    Stream.SendMessage(FunctionId.ClearOverCurrentStatus, cardHandle);
                     Object[] returnVal = Stream.ReceiveMessage();
                     status = (int)returnVal[0];
                 }
@@ -436,7 +435,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_CLEAR_TRIGGER_STATUS, cardHandle);
+                    Stream.SendMessage(FunctionId.ClearTriggerStatus, cardHandle);
                     Object[] returnVal = Stream.ReceiveMessage();
                     status = (int)returnVal[0];
                 }
@@ -457,7 +456,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_CLOSE, cardHandle);
+                    Stream.SendMessage(FunctionId.Close, cardHandle);
                     Object[] returnVal = Stream.ReceiveMessage();
                     status = (int)returnVal[0];
                 }
@@ -480,7 +479,7 @@ namespace Obnotra.Lxi.Pi743
                 {
                     // Only the buffer capacity is sent, not the buffer itself. The reply text is
                     // appended, so anything already in errorMsg is kept in front of it.
-                    Stream.SendMessage(Defines.PSU_ERROR_MESSAGE, cardHandle, statusCode, errorMsg.Capacity);
+                    Stream.SendMessage(FunctionId.ErrorMessage, cardHandle, statusCode, errorMsg.Capacity);
                     Object[] returnVal = Stream.ReceiveMessage(typeof(String));
                     status = (int)returnVal[0];
 
@@ -510,7 +509,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_GET_ADDR_COUNTER, cardHandle);
+                    Stream.SendMessage(FunctionId.GetAddressCounter, cardHandle);
                     returnVal = Stream.ReceiveMessage(typeof(uint));
                     status = (int)returnVal[0];
 
@@ -539,7 +538,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_GET_CLOCK_DIVIDER, cardHandle);
+                    Stream.SendMessage(FunctionId.GetClockDivider, cardHandle);
                     returnVal = Stream.ReceiveMessage(typeof(uint));
                     status = (int)returnVal[0];
 
@@ -568,7 +567,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_GET_MEAS_OUTPUT_CURRENT, cardHandle);
+                    Stream.SendMessage(FunctionId.GetMeasuredOutputCurrent, cardHandle);
                     returnVal = Stream.ReceiveMessage(typeof(double));
                     status = (int)returnVal[0];
 
@@ -597,7 +596,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_GET_MEAS_OUTPUT_VOLTAGE, cardHandle);
+                    Stream.SendMessage(FunctionId.GetMeasuredOutputVoltage, cardHandle);
                     returnVal = Stream.ReceiveMessage(typeof(double));
                     status = (int)returnVal[0];
 
@@ -636,7 +635,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_GET_OUTPUT_ALL, cardHandle);
+                    Stream.SendMessage(FunctionId.GetOutputAll, cardHandle);
                     Object[] returnVal = Stream.ReceiveMessage(typeof(double), typeof(double), typeof(double), typeof(uint));
                     status = (int)returnVal[0];
 
@@ -666,7 +665,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_GET_OUTPUT_CURRENT_LIMIT, cardHandle);
+                    Stream.SendMessage(FunctionId.GetOutputCurrentLimit, cardHandle);
                     returnVal = Stream.ReceiveMessage(typeof(double));
                     status = (int)returnVal[0];
 
@@ -694,7 +693,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_GET_OUTPUT_VOLATGE, cardHandle);
+                    Stream.SendMessage(FunctionId.GetOutputVoltage, cardHandle);
                     returnVal = Stream.ReceiveMessage(typeof(double));
                     status = (int)returnVal[0];
 
@@ -723,7 +722,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_GET_OUTPUT_CONNECTION, cardHandle);
+                    Stream.SendMessage(FunctionId.GetOutputConnection, cardHandle);
                     returnVal = Stream.ReceiveMessage(typeof(uint));
                     status = (int)returnVal[0];
 
@@ -755,7 +754,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_GET_OVER_CURRENT_STATUS, cardHandle);
+                    Stream.SendMessage(FunctionId.GetOverCurrentStatus, cardHandle);
                     returnVal = Stream.ReceiveMessage(typeof(uint));
                     status = (int)returnVal[0];
 
@@ -784,7 +783,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_GET_POWER_SUPPLY_STATUS, cardHandle);
+                    Stream.SendMessage(FunctionId.GetPowerSupplyStatus, cardHandle);
                     returnVal = Stream.ReceiveMessage(typeof(uint));
                     status = (int)returnVal[0];
 
@@ -816,7 +815,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_GET_TRIGGER, cardHandle);
+                    Stream.SendMessage(FunctionId.GetTrigger, cardHandle);
                     returnVal = Stream.ReceiveMessage(typeof(uint), typeof(uint), typeof(uint), typeof(uint));
                     status = (int)returnVal[0];
 
@@ -853,7 +852,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_GET_TRIGGER_CURRENT, cardHandle);
+                    Stream.SendMessage(FunctionId.GetTriggerCurrent, cardHandle);
                     returnVal = Stream.ReceiveMessage(typeof(double));
                     status = (int)returnVal[0];
 
@@ -882,7 +881,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_GET_TRIGGER_STATUS, cardHandle);
+                    Stream.SendMessage(FunctionId.GetTriggerStatus, cardHandle);
                     returnVal = Stream.ReceiveMessage(typeof(uint));
                     status = (int)returnVal[0];
 
@@ -915,7 +914,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_INIT, resource, IDQuery, reset);
+                    Stream.SendMessage(FunctionId.Init, resource, IDQuery, reset);
                     Object[] returnVal = Stream.ReceiveMessage(typeof(Int32));
                     status = (int)returnVal[0];
 
@@ -945,7 +944,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_GET_TRIGGER_VOLTAGE, cardHandle);
+                    Stream.SendMessage(FunctionId.GetTriggerVoltage, cardHandle);
                     returnVal = Stream.ReceiveMessage(typeof(double));
                     status = (int)returnVal[0];
 
@@ -978,7 +977,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_MEMORY_TEST, cardHandle, logSize);
+                    Stream.SendMessage(FunctionId.MemoryTest, cardHandle, logSize);
                     returnVal = Stream.ReceiveMessage(typeof(uint[]), typeof(uint[]), typeof(uint[]), typeof(uint));
                     status = (int)returnVal[0];
 
@@ -1015,7 +1014,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_READ_CAPTURED_CURRENT, cardHandle, current.Length);
+                    Stream.SendMessage(FunctionId.ReadCapturedCurrent, cardHandle, current.Length);
                     returnVal = Stream.ReceiveMessage(typeof(double[]));
                     status = (int)returnVal[0];
 
@@ -1042,7 +1041,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_READ_CAPTURED_VOLTAGE, cardHandle, voltage.Length);
+                    Stream.SendMessage(FunctionId.ReadCapturedVoltage, cardHandle, voltage.Length);
                     returnVal = Stream.ReceiveMessage(typeof(double[]));
                     status = (int)returnVal[0];
 
@@ -1074,7 +1073,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_READ_CURRENT_CAL_VALUES, cardHandle);
+                    Stream.SendMessage(FunctionId.ReadCurrentCalValues, cardHandle);
                     returnVal = Stream.ReceiveMessage(typeof(double), typeof(double), typeof(uint), typeof(uint));
                     status = (int)returnVal[0];
 
@@ -1105,7 +1104,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_READ_ID, cardHandle);
+                    Stream.SendMessage(FunctionId.ReadID, cardHandle);
                     returnVal = Stream.ReceiveMessage(typeof(uint));
                     status = (int)returnVal[0];
 
@@ -1134,7 +1133,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_READ_MAXIMUM_POWER, cardHandle);
+                    Stream.SendMessage(FunctionId.ReadMaximumPower, cardHandle);
                     returnVal = Stream.ReceiveMessage(typeof(double));
                     status = (int)returnVal[0];
 
@@ -1167,7 +1166,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_READ_VOLTAGE_CAL_VALUES, cardHandle);
+                    Stream.SendMessage(FunctionId.ReadVoltageCalValues, cardHandle);
                     returnVal = Stream.ReceiveMessage(typeof(double), typeof(double), typeof(uint), typeof(uint));
                     status = (int)returnVal[0];
 
@@ -1198,7 +1197,7 @@ namespace Obnotra.Lxi.Pi743
                 {
                     // This request carries no card handle, unlike every other request here. The
                     // reply status is still tested against cardHandle.
-                    Stream.SendMessage(Defines.PSU_RESET);
+                    Stream.SendMessage(FunctionId.Reset);
                     Object[] returnVal = Stream.ReceiveMessage();
                     status = (int)returnVal[0];
                 }
@@ -1229,7 +1228,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_SELF_TEST, cardHandle, errorMessage.Capacity);
+                    Stream.SendMessage(FunctionId.SelfTest, cardHandle, errorMessage.Capacity);
                     returnVal = Stream.ReceiveMessage(typeof(bool), typeof(string));
                     status = (int)returnVal[0];
 
@@ -1256,7 +1255,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_SET_ADDRESS_COUNTER, cardHandle, addresscounter);
+                    Stream.SendMessage(FunctionId.SetAddressCounter, cardHandle, addresscounter);
                     Object[] returnVal = Stream.ReceiveMessage();
                     status = (int)returnVal[0];
                 }
@@ -1277,7 +1276,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_SET_CLOCK_DIVIDER, cardHandle, divider);
+                    Stream.SendMessage(FunctionId.SetClockDivider, cardHandle, divider);
                     Object[] returnVal = Stream.ReceiveMessage();
                     status = (int)returnVal[0];
                 }
@@ -1303,7 +1302,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_SET_OUTPUT_ALL, cardHandle, voltage, current, power, connection);
+                    Stream.SendMessage(FunctionId.SetOutputAll, cardHandle, voltage, current, power, connection);
                     Object[] returnVal = Stream.ReceiveMessage();
                     status = (int)returnVal[0];                    
                 }
@@ -1323,7 +1322,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_SET_OUTPUT_CONNECTION, cardHandle, connection);
+                    Stream.SendMessage(FunctionId.SetOuputConnection, cardHandle, connection);
                     Object[] returnVal = Stream.ReceiveMessage();
                     status = (int)returnVal[0];
                 }
@@ -1344,7 +1343,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_SET_OUTPUT_CURRENT_LIMIT, cardHandle, current);
+                    Stream.SendMessage(FunctionId.SetOutputCurrentLimit, cardHandle, current);
                     Object[] returnVal = Stream.ReceiveMessage();
                     status = (int)returnVal[0];
                 }
@@ -1365,7 +1364,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_SET_OUTPUT_VOLTAGE, cardHandle, voltage);
+                    Stream.SendMessage(FunctionId.SetOutputVoltage, cardHandle, voltage);
                     Object[] returnVal = Stream.ReceiveMessage();
                     status = (int)returnVal[0];
                 }
@@ -1386,7 +1385,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_SET_POWER_SUPPLY_STATUS, cardHandle, psstatus);
+                    Stream.SendMessage(FunctionId.SetPowerSupplyStatus, cardHandle, psstatus);
                     Object[] returnVal = Stream.ReceiveMessage();
                     status = (int)returnVal[0];
                 }
@@ -1407,7 +1406,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_SET_SOFTWARE_TRIGGER, cardHandle);
+                    Stream.SendMessage(FunctionId.SetSoftwareTrigger, cardHandle);
                     Object[] returnVal = Stream.ReceiveMessage();
                     status = (int)returnVal[0];
                 }
@@ -1428,7 +1427,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_SET_TRIGGER, cardHandle, (uint)source, (uint)action, (uint)level, (uint)mode);
+                    Stream.SendMessage(FunctionId.SetTrigger, cardHandle, (uint)source, (uint)action, (uint)level, (uint)mode);
                     Object[] returnVal = Stream.ReceiveMessage();
                     status = (int)returnVal[0];
                 }
@@ -1449,7 +1448,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_SET_TRIGGER_CURRENT, cardHandle, current);
+                    Stream.SendMessage(FunctionId.SetTriggerCurrent, cardHandle, current);
                     Object[] returnVal = Stream.ReceiveMessage();
                     status = (int)returnVal[0];
                 }
@@ -1470,7 +1469,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_SET_TRIGGER_VOLTAGE, cardHandle, voltage);
+                    Stream.SendMessage(FunctionId.SetTriggerVoltage, cardHandle, voltage);
                     Object[] returnVal = Stream.ReceiveMessage();
                     status = (int)returnVal[0];
                 }
@@ -1491,7 +1490,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_STORE_CURRENT_CAL_VALUES, cardHandle, offsetcdac, gaincdac, offsetcode, gaincode);
+                    Stream.SendMessage(FunctionId.StoreCurrentCalValues, cardHandle, offsetcdac, gaincdac, offsetcode, gaincode);
                     Object[] returnVal = Stream.ReceiveMessage();
                     status = (int)returnVal[0];
                 }
@@ -1512,7 +1511,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_STORE_VOLTAGE_CAL_ALUES, cardHandle, offsetvdac, gainvdac, offsetcode, gaincode);
+                    Stream.SendMessage(FunctionId.StoreVoltageCalValues, cardHandle, offsetvdac, gainvdac, offsetcode, gaincode);
                     Object[] returnVal = Stream.ReceiveMessage();
                     status = (int)returnVal[0];
                 }
@@ -1533,7 +1532,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_WAIT_FOR_STABILIZED, cardHandle, timeout);
+                    Stream.SendMessage(FunctionId.WaitForStabilized, cardHandle, timeout);
                     Object[] returnVal = Stream.ReceiveMessage();
                     status = (int)returnVal[0];
                 }
@@ -1554,7 +1553,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_WRITE_MAXIMUM_POWER, cardHandle, power);
+                    Stream.SendMessage(FunctionId.WriteMaximumPower, cardHandle, power);
                     Object[] returnVal = Stream.ReceiveMessage();
                     status = (int)returnVal[0];
                 }
@@ -1580,7 +1579,7 @@ namespace Obnotra.Lxi.Pi743
                 {
                     // Only the array capacities are sent, so the chassis knows how many entries it
                     // may return.
-                    Stream.SendMessage(Defines.PSU_FIND_PI743_INSTRUMENTS, buslist.Length, devicelist.Length);
+                    Stream.SendMessage(FunctionId.FindInstruments, buslist.Length, devicelist.Length);
                     returnVal = Stream.ReceiveMessage(typeof(UInt32[]), typeof(UInt32[]), typeof(UInt32));
                     status = (int)returnVal[0];
 
@@ -1615,7 +1614,7 @@ namespace Obnotra.Lxi.Pi743
 
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_FIND_PI743_INSTRUMENTS_RSCS, (uint)rsrclist.Length);
+                    Stream.SendMessage(FunctionId.FindInstrumentsRsrc, (uint)rsrclist.Length);
                     returnVal = Stream.ReceiveMessage(typeof(string[]));
                     status = (int)returnVal[0];
 
@@ -1654,7 +1653,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_IS_STABILIZED, cardHandle);
+                    Stream.SendMessage(FunctionId.IsStabilized, cardHandle);
                     returnVal = Stream.ReceiveMessage(typeof(bool));
                     status = (int)returnVal[0];
 
@@ -1693,7 +1692,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_WRITE_MEMORY, cardHandle, memoryData);
+                    Stream.SendMessage(FunctionId.WriteMemory, cardHandle, memoryData);
                     Object[] returnVal = Stream.ReceiveMessage();
                     status = (int)returnVal[0];
                 }
@@ -1714,7 +1713,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_WRITE_ID, cardHandle, id);
+                    Stream.SendMessage(FunctionId.WriteId, cardHandle, id);
                     Object[] returnVal = Stream.ReceiveMessage();
                     status = (int)returnVal[0];
                 }
@@ -1735,7 +1734,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_WRITE_CURRENT_DAC, cardHandle, data);
+                    Stream.SendMessage(FunctionId.WriteCurrentDac, cardHandle, data);
                     Object[] returnVal = Stream.ReceiveMessage();
                     status = (int)returnVal[0];
                 }
@@ -1756,7 +1755,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_WRITE_OUTPUT_DAC, cardHandle, data);
+                    Stream.SendMessage(FunctionId.WriteOutputDac, cardHandle, data);
                     Object[] returnVal = Stream.ReceiveMessage();
                     status = (int)returnVal[0];
                 }
@@ -1777,7 +1776,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_WRITE_EEPROM, cardHandle, address, data);
+                    Stream.SendMessage(FunctionId.WriteEeprom, cardHandle, address, data);
                     Object[] returnVal = Stream.ReceiveMessage();
                     status = (int)returnVal[0];
                 }
@@ -1798,7 +1797,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_WRITE_REGISTER, cardHandle, offset, data);
+                    Stream.SendMessage(FunctionId.WriteRegister, cardHandle, offset, data);
                     Object[] returnVal = Stream.ReceiveMessage();
                     status = (int)returnVal[0];
                 }
@@ -1821,7 +1820,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_READ_ADC, cardHandle, select, averages);
+                    Stream.SendMessage(FunctionId.ReadAdc, cardHandle, select, averages);
                     returnVal = Stream.ReceiveMessage(typeof(uint));
                     status = (int)returnVal[0];
 
@@ -1850,7 +1849,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_READ_CURRENT_DAC, cardHandle);
+                    Stream.SendMessage(FunctionId.ReadCurrentDac, cardHandle);
                     returnVal = Stream.ReceiveMessage(typeof(uint));
                     status = (int)returnVal[0];
 
@@ -1879,7 +1878,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_READ_EEPROM, cardHandle, address);
+                    Stream.SendMessage(FunctionId.ReadEeprom, cardHandle, address);
                     returnVal = Stream.ReceiveMessage(typeof(uint));
                     status = (int)returnVal[0];
 
@@ -1908,7 +1907,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_READ_OUTPUT_DAC, cardHandle);
+                    Stream.SendMessage(FunctionId.ReadOutputDac, cardHandle);
                     returnVal = Stream.ReceiveMessage(typeof(uint));
                     status = (int)returnVal[0];
 
@@ -1937,7 +1936,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(Defines.PSU_READ_REGISTER, cardHandle, offset);
+                    Stream.SendMessage(FunctionId.ReadRegister, cardHandle, offset);
                     returnVal = Stream.ReceiveMessage(typeof(uint));
                     status = (int)returnVal[0];
 

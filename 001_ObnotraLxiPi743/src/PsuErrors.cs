@@ -29,27 +29,27 @@ namespace Obnotra.Lxi.Pi743
             // must be distinct or type initialization fails.
             var dic = new Dictionary<int, string>();
             dic.Add((int)PsuErrorCode.MemoryAllocation, Obnotra.Lxi.Pi743.Properties.Resources.ResErrorMemoryAllocation /*Memory allocation Error*/);
-            dic.Add((int)PsuErrorCode.CardHandle, Obnotra.Lxi.Pi743.Properties.Resources.ResErrorCardHandle /*Card handle is invalid. */);
+            dic.Add((int)PsuErrorCode.InvalidCardHandle, Obnotra.Lxi.Pi743.Properties.Resources.ResErrorCardHandle /*Card handle is invalid. */);
             dic.Add((int)PsuErrorCode.EepromTimeout, Obnotra.Lxi.Pi743.Properties.Resources.ResErrorEepromTimeout /*Timeout occurred during EEPROM reading.*/);
             dic.Add((int)PsuErrorCode.AdcTimeout, Obnotra.Lxi.Pi743.Properties.Resources.ResErrorAdcTimeout /*Error while timeout occurred due voltage or current reading.*/);
-            dic.Add((int)PsuErrorCode.AdcVoltage, Obnotra.Lxi.Pi743.Properties.Resources.ResErrorAdcVoltage /*Error occurred while voltage or current measuring.*/);
-            dic.Add((int)PsuErrorCode.AdcCurrent, Obnotra.Lxi.Pi743.Properties.Resources.ResErrorAdcCurrent /*Error occurred while voltage or current measuring.*/);
+            dic.Add((int)PsuErrorCode.VoltageCalibration, Obnotra.Lxi.Pi743.Properties.Resources.ResErrorAdcVoltage /*Error occurred while voltage or current measuring.*/);
+            dic.Add((int)PsuErrorCode.CurrentCalibration, Obnotra.Lxi.Pi743.Properties.Resources.ResErrorAdcCurrent /*Error occurred while voltage or current measuring.*/);
             dic.Add((int)PsuErrorCode.Driver, Obnotra.Lxi.Pi743.Properties.Resources.ResErrorDriver /*Something goes wrong.*/);
             dic.Add((int)PsuErrorCode.MemoryTest, Obnotra.Lxi.Pi743.Properties.Resources.ResErrorMemoryTest /*Data in memory was changed*/);
             dic.Add((int)PsuErrorCode.InvalidResource, Obnotra.Lxi.Pi743.Properties.Resources.ResErrorInvalidResource /*Card does not support function you've attempted to use.*/);
-            dic.Add((int)PsuErrorCode.SettleTimeOut, Obnotra.Lxi.Pi743.Properties.Resources.ResErrorSettleTime /*Settle timeout.*/);
+            dic.Add((int)PsuErrorCode.SettleTimeout, Obnotra.Lxi.Pi743.Properties.Resources.ResErrorSettleTime /*Settle timeout.*/);
             dic.Add((int)PsuErrorCode.Parameter1, Obnotra.Lxi.Pi743.Properties.Resources.ResErrorParameter1 /*Memory allocation failed.*/);
             dic.Add((int)PsuErrorCode.Parameter2, Obnotra.Lxi.Pi743.Properties.Resources.ResErrorParameter2 /*Internal driver logic error.*/);
             dic.Add((int)PsuErrorCode.Parameter3, Obnotra.Lxi.Pi743.Properties.Resources.ResErrorParameter3 /*Wrong parameter value. */);
             dic.Add((int)PsuErrorCode.Parameter4, Obnotra.Lxi.Pi743.Properties.Resources.ResErrorParameter4 /*Wrong parameter value. */);
             dic.Add((int)PsuErrorCode.Parameter5, Obnotra.Lxi.Pi743.Properties.Resources.ResErrorParameter5 /*Wrong parameter value. */);
-            dic.Add((int)PsuErrorCode.EepromChecksum, Obnotra.Lxi.Pi743.Properties.Resources.ResErrorEepromCheck /*Error occurred due correction after EEPROM reading.*/);
+            dic.Add((int)PsuErrorCode.EepromCheck, Obnotra.Lxi.Pi743.Properties.Resources.ResErrorEepromCheck /*Error occurred due correction after EEPROM reading.*/);
             // Four separate codes share the same not-supported message, so callers that need to
             // tell them apart must compare codes, not text.
-            dic.Add((int)PsuErrorCode.NotSupported1, Obnotra.Lxi.Pi743.Properties.Resources.ResErrorFunctionIsNotSupported /*Function IS NOT supported for this card*/);
-            dic.Add((int)PsuErrorCode.NotSupported2, Obnotra.Lxi.Pi743.Properties.Resources.ResErrorFunctionIsNotSupported /*Function IS NOT supported for this card*/);
-            dic.Add((int)PsuErrorCode.NotSupported3, Obnotra.Lxi.Pi743.Properties.Resources.ResErrorFunctionIsNotSupported /*Function IS NOT supported for this card*/);
-            dic.Add((int)PsuErrorCode.NotSupported4, Obnotra.Lxi.Pi743.Properties.Resources.ResErrorFunctionIsNotSupported /*Function IS NOT supported for this card*/);
+            dic.Add((int)PsuErrorCode.ResetNotSupported, Obnotra.Lxi.Pi743.Properties.Resources.ResErrorFunctionIsNotSupported /*Function IS NOT supported for this card*/);
+            dic.Add((int)PsuErrorCode.SelfTestNotSupported, Obnotra.Lxi.Pi743.Properties.Resources.ResErrorFunctionIsNotSupported /*Function IS NOT supported for this card*/);
+            dic.Add((int)PsuErrorCode.ErrorQueryNotSupported, Obnotra.Lxi.Pi743.Properties.Resources.ResErrorFunctionIsNotSupported /*Function IS NOT supported for this card*/);
+            dic.Add((int)PsuErrorCode.RevisionQueryNotSupported, Obnotra.Lxi.Pi743.Properties.Resources.ResErrorFunctionIsNotSupported /*Function IS NOT supported for this card*/);
             
             return dic;
         }

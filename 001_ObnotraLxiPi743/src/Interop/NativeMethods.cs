@@ -24,6 +24,10 @@ namespace Obnotra.Lxi.Pi743.Interop
     /// against ReadID) and must match the export exactly.
     /// </summary>
     private const string FUNCPREFIX = "pi743_";
+    /// <summary>
+    /// The status that every entry point returns when the call succeeded.
+    /// </summary>
+    internal const Int32 STATUS_OK = 0;
     #endregion Constants
     #region External Library Methods
     /// <summary>
