@@ -1220,9 +1220,9 @@ namespace Obnotra.Lxi.Pi743
             
             if (IsPxiDevice())
             {
-                // On the local bus, result receives the test outcome but is never copied to
-                // testResult, so this path always leaves testResult false.
+                // The driver answers 0 for a passed self-test.
                 status = NativeMethods.SelfTest(cardHandle, out result, errorMessage);
+                testResult = (result == 0);
             }
             else
             {

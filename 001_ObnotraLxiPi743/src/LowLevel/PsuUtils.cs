@@ -30,9 +30,7 @@ namespace Obnotra.Lxi.Pi743.LowLevel
             this.psu = card as PsuCard;
             if (this.psu == null)
             {
-                // A null card throws NullReferenceException here from ToString rather than the
-                // intended ArgumentNullException.
-                throw new ArgumentNullException(card.ToString(), "Wrong object");
+                throw new ArgumentNullException(card?.ToString() ?? nameof(card), "Wrong object");
             }            
         }
         #endregion
