@@ -1195,9 +1195,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    // This request carries no card handle, unlike every other request here. The
-                    // reply status is still tested against cardHandle.
-                    Stream.SendMessage(FunctionId.Reset);
+                    Stream.SendMessage(FunctionId.Reset, cardHandle);
                     Object[] returnVal = Stream.ReceiveMessage();
                     status = (int)returnVal[0];
                 }
