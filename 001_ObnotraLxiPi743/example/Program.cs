@@ -1,19 +1,25 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace Obnotra.Lxi.Pi743.Example
 {
     /// <summary>
-    /// Opens the first card of the resource given on the command line (a PXI resource, a chassis
-    /// host name, or none for the local PXI bus), sets its output and captures voltages with a
-    /// software trigger.
+    /// Opens the card that the PXI resource given on the command line names, or the first card of a
+    /// chassis host name or, with none, of the local PXI bus; sets its output and captures voltages
+    /// with a software trigger.
     /// </summary>
     internal static class Program
     {
         private static void Main(string[] args)
         {
-            var manager = new PsuDeviceManager(args.Length > 0 ? args[0] : null, true);
-            PsuCard card = manager[0];
+            string resource = args.Length > 0 ? args[0] : null;
+            var manager = new PsuDeviceManager(resource, true);
+            // A PXI resource names the card's bus and device; the manager has already opened that card.
+            Match pxi = Regex.Match(resource ?? string.Empty, @"^PXI(\d+)::(\d+)::INSTR$", RegexOptions.IgnoreCase);
+            PsuCard card = pxi.Success
+                ? manager.Cards.Cast<PsuCard>().First(c => ((PsuCardInfo)c.Info).Bus == int.Parse(pxi.Groups[1].Value) && ((PsuCardInfo)c.Info).Device == int.Parse(pxi.Groups[2].Value))
+                : manager[0];
             card.Open();
             var info = (PsuCardInfo)card.Info;
             Console.WriteLine("Card: bus {0}, device {1}, serial number {2}", info.Bus, info.Device, info.SerialNumber);

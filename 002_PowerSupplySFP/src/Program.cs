@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 using Obnotra.Lxi.Pi743;
@@ -6,16 +8,21 @@ using Obnotra.Lxi.Pi743;
 namespace PowerSupplySFP
 {
     /// <summary>
-    /// Starts the front panel on the first card of the resource given on the command line: a PXI
-    /// resource, a chassis host name, or none for the local PXI bus.
+    /// Starts the front panel on the card that the PXI resource given on the command line names, or
+    /// on the first card of a chassis host name or, with none, of the local PXI bus.
     /// </summary>
     internal static class Program
     {
         [STAThread]
         private static void Main(string[] args)
         {
-            var manager = new PsuDeviceManager(args.Length > 0 ? args[0] : null, true);
-            PsuCard card = manager[0];
+            string resource = args.Length > 0 ? args[0] : null;
+            var manager = new PsuDeviceManager(resource, true);
+            // A PXI resource names the card's bus and device; the manager has already opened that card.
+            Match pxi = Regex.Match(resource ?? string.Empty, @"^PXI(\d+)::(\d+)::INSTR$", RegexOptions.IgnoreCase);
+            PsuCard card = pxi.Success
+                ? manager.Cards.Cast<PsuCard>().First(c => ((PsuCardInfo)c.Info).Bus == int.Parse(pxi.Groups[1].Value) && ((PsuCardInfo)c.Info).Device == int.Parse(pxi.Groups[2].Value))
+                : manager[0];
             card.Open();
             try
             {
