@@ -112,6 +112,15 @@ int32_t pi743_FindInstruments(uint32_t *buses, uint32_t *devices, uint32_t *coun
     return 0;
 }
 
+/* Writes each card's resource into the caller's buffers, which the list holds one per card. */
+int32_t pi743_FindInstrumentsRscs(char **list)
+{
+    find(0);
+    for (uint32_t i = 0; i < card_count; i++)
+        sprintf(list[i], "PXI%u::%u::INSTR", cards[i].bus, cards[i].device);
+    return 0;
+}
+
 int32_t pi743_init(const char *resource, uint16_t id_query, uint16_t reset, int32_t *handle)
 {
     unsigned bus, device;

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Text;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using Obnotra.Lxi.Communication;
 using Obnotra.Lxi.Pi743.Interop;
 
@@ -1603,8 +1604,30 @@ namespace Obnotra.Lxi.Pi743
             
             if (IsPxiDevice())
             {
-                status = NativeMethods.FindInstrumentsRscs(ref rsrclist);
+                IntPtr[] buffers = new IntPtr[rsrclist.Length];
 
+                try
+                {
+                    for (int i = 0; i < buffers.Length; i++)
+                    {
+                        buffers[i] = Marshal.AllocHGlobal(rsrclist[i].Capacity + 1);
+                        Marshal.WriteByte(buffers[i], 0);
+                    }
+
+                    status = NativeMethods.FindInstrumentsRscs(buffers);
+
+                    for (int i = 0; i < buffers.Length; i++)
+                    {
+                        rsrclist[i].Append(Marshal.PtrToStringAnsi(buffers[i]));
+                    }
+                }
+                finally
+                {
+                    foreach (IntPtr buffer in buffers)
+                    {
+                        Marshal.FreeHGlobal(buffer);
+                    }
+                }
             }
             else
             {

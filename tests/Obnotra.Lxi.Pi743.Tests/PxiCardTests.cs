@@ -27,6 +27,9 @@ namespace Obnotra.Lxi.Pi743.Tests
             Assert.Equal(3, info.Bus);
             Assert.Equal(15, info.Device);
             Assert.Equal("3015", info.SerialNumber);
+            var resources = new[] { new StringBuilder(256) };
+            manager.FindInstrumentsRscs(ref resources);
+            Assert.Equal("PXI3::15::INSTR", resources[0].ToString());
 
             Assert.True(new PsuDeviceManager("PXI3::15::INSTR")[0].Channel.IsStabilized());
             var e = Assert.Throws<PsuException>(() => new PsuDeviceManager("PXI4::9::INSTR"));

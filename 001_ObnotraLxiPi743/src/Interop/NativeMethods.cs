@@ -209,11 +209,11 @@ namespace Obnotra.Lxi.Pi743.Interop
                                                  ref UInt32 count);
 
     /// <summary>
-    /// The StringBuilder array is passed by ref, so the marshaler both sends it and reads it back
-    /// after the call.
+    /// The marshaler cannot pass an array of StringBuilder, so rsrclist holds the caller's own
+    /// native buffers, one per resource, which the driver fills in place.
     /// </summary>
     [DllImport(LIBRARYNAME, EntryPoint = FUNCPREFIX + "FindInstrumentsRscs", CallingConvention = CallingConvention.Winapi)]
-    internal static extern Int32 FindInstrumentsRscs(ref StringBuilder[] rsrclist);
+    internal static extern Int32 FindInstrumentsRscs([In] IntPtr[] rsrclist);
 
     [DllImport(LIBRARYNAME, EntryPoint = FUNCPREFIX + "IsStabilized", CallingConvention = CallingConvention.Winapi)]
     internal static extern Int32 IsStabilized(UInt32 cardHandle, out Int32 settled);
