@@ -4,7 +4,9 @@
  * at the top of src/Communication/MessageStream.cs), applies each to the simulated cards of the
  * driver stand-in (pi743.c, linked in) and replies with the status and the values in the order
  * that PsuDeviceManager reads them; a reply whose status is not 0 ends after the status. It also
- * answers LxiManagement's access request. Numbers are sent as this (little-endian) host holds them.
+ * answers LxiManagement's access request, which names a card by its one-based position: the chassis
+ * opens a driver session on it for that client, and takes the position as the session's handle
+ * until Close. Numbers are sent as this (little-endian) host holds them.
  *
  * Usage: lxi-chassis [port]   (default 9743, DeviceManager.DefaultRpcPort; 0 takes a free port)
  * It prints "listening on 127.0.0.1:<port>", then "connected" and "disconnected" for each client.
@@ -22,6 +24,7 @@
 #define ERR_DRIVER (-1074001657)
 #define ACCESS_REQUEST 1u /* LxiManagement.ChangeCardAccess */
 #define MAX_ELEMENTS 65536u
+#define POSITIONS 17 /* card positions 1 to 16 (pi743.c's MAX_CARDS); driver handles start at 256 */
 
 /* The identifiers of Interop/FunctionId.cs, in the same order. */
 enum {
@@ -118,10 +121,24 @@ static void put_string(writer_t *w, const char *s, uint32_t max)
 #define SET(fn, get) st = fn(h, get(r))
 #define GET(fn, var, putter) st = fn(h, &var); putter(w, var)
 
-/* Applies one request to the cards and writes the reply. */
-static void handle(reader_t *r, writer_t *w)
+/* Opens a driver session on the card at a one-based position. */
+static int32_t reserve(uint32_t position, uint32_t *session)
 {
-    uint32_t f = get_u32(r), h = 0, u[4] = {0}, n;
+    uint32_t buses[POSITIONS], devices[POSITIONS], count;
+    char resource[64];
+
+    pi743_FindInstruments(buses, devices, &count);
+    if (position < 1 || position > count)
+        return ERR_DRIVER;
+    sprintf(resource, "PXI%u::%u::INSTR", buses[position - 1], devices[position - 1]);
+    return pi743_init(resource, 0, 0, (int32_t *)session);
+}
+
+/* Applies one request to the cards and writes the reply; reserved holds the client's sessions by
+ * card position. */
+static void handle(reader_t *r, writer_t *w, uint32_t *reserved)
+{
+    uint32_t f = get_u32(r), h = 0, position = 0, u[4] = {0}, n;
     double d[4] = {0};
     int32_t st = ERR_DRIVER, i32 = 0;
     char text[256];
@@ -130,15 +147,18 @@ static void handle(reader_t *r, writer_t *w)
     put_u32(w, 0);
     if (f != ACCESS_REQUEST && f != Init && f != FindInstruments && f != FindInstrumentsRsrc)
         h = get_u32(r);
+    if (h < POSITIONS)
+        position = h, h = reserved[h];
     pthread_mutex_lock(&cards_lock);
     switch (f) {
-    case ACCESS_REQUEST: /* card type, handle, access: any card that answers may be used */
+    case ACCESS_REQUEST: /* card type, position, access: any access is granted */
         get_u32(r);
-        st = pi743_ReadID(get_u32(r), &u[0]);
+        position = get_u32(r);
+        st = position >= POSITIONS ? ERR_DRIVER : reserved[position] ? 0 : reserve(position, &reserved[position]);
         break;
     case ClearOverCurrentStatus: NONE(pi743_ClearOverCurrentStatus); break;
     case ClearTriggerStatus: NONE(pi743_ClearTriggerStatus); break;
-    case Close: NONE(pi743_close); break;
+    case Close: NONE(pi743_close); reserved[position] = 0; break;
     case Reset: NONE(pi743_Reset); break;
     case SetSoftwareTrigger: NONE(pi743_SetSoftwareTrigger); break;
     case GetAddressCounter: GET(pi743_GetAddressCounter, u[0], put_u32); break;
@@ -282,7 +302,7 @@ static int io(int fd, void *buf, size_t n, int writing)
 static void *serve(void *arg)
 {
     int fd = (int)(intptr_t)arg;
-    uint32_t length;
+    uint32_t length, reserved[POSITIONS] = {0};
     writer_t w = {0};
 
     printf("connected\n");
@@ -295,12 +315,16 @@ static void *serve(void *arg)
         }
         reader_t r = {body, body + length};
         w.len = 0;
-        handle(&r, &w);
+        handle(&r, &w, reserved);
         free(body);
         length = w.len;
         if (io(fd, &length, 4, 1) != 0 || io(fd, w.data, w.len, 1) != 0)
             break;
     }
+    pthread_mutex_lock(&cards_lock);
+    for (int i = 1; i < POSITIONS; i++)
+        pi743_close(reserved[i]);
+    pthread_mutex_unlock(&cards_lock);
     free(w.data);
     close(fd);
     printf("disconnected\n");

@@ -2,8 +2,9 @@
  * Stand-in for the native driver pi743.dll, for machines without the card: a plain simulation of
  * the cards in memory, exporting the entry points that Interop/NativeMethods.cs declares. Built
  * as libpi743.so, which Mono loads for pi743.dll; the LXI chassis stand-in (chassis.c) links the
- * same file. Cards: one at bus 3, device 15, unless PI743_CARDS lists others ("3:15,4:9"). A
- * card's handle is its one-based position. The output drives a fixed 10 ohm load.
+ * same file. Cards: one at bus 3, device 15, unless PI743_CARDS lists others ("3:15,4:9"). init
+ * opens a session on a card, whose handle (256 and up) close ends. The output drives a fixed 10 ohm
+ * load.
  */
 #include <math.h>
 #include <stdint.h>
@@ -16,6 +17,8 @@
 #define ERR_PARAMETER(n) (-521984 + (n))
 
 #define MAX_CARDS 16
+#define SESSION_BASE 256
+#define MAX_SESSIONS 4096
 #define MAX_VOLTAGE 50.0
 #define MAX_CURRENT 2.0
 #define MAX_POWER 50.0
@@ -46,6 +49,7 @@ typedef struct {
 
 static card_t cards[MAX_CARDS];
 static uint32_t card_count;
+static uint32_t sessions[MAX_SESSIONS]; /* the one-based card position of each open session, 0 when free */
 
 static void power_on(card_t *c)
 {
@@ -79,7 +83,8 @@ static card_t *find(uint32_t handle)
         if (card_count == 0)
             add_card(3, 15);
     }
-    return handle >= 1 && handle <= card_count ? &cards[handle - 1] : NULL;
+    handle -= SESSION_BASE;
+    return handle < MAX_SESSIONS && sessions[handle] ? &cards[sessions[handle] - 1] : NULL;
 }
 
 #define CARD(h) card_t *c = find(h); if (!c) return ERR_HANDLE
@@ -128,16 +133,18 @@ int32_t pi743_init(const char *resource, uint16_t id_query, uint16_t reset, int3
     find(0);
     if (sscanf(resource, "PXI%u::%u::%7s", &bus, &device, rest) == 3 && strcmp(rest, "INSTR") == 0)
         for (uint32_t i = 0; i < card_count; i++)
-            if (cards[i].bus == bus && cards[i].device == device) {
-                if (reset)
-                    power_on(&cards[i]);
-                *handle = (int32_t)i + 1;
-                return 0;
-            }
+            for (uint32_t s = 0; cards[i].bus == bus && cards[i].device == device && s < MAX_SESSIONS; s++)
+                if (!sessions[s]) {
+                    if (reset)
+                        power_on(&cards[i]);
+                    sessions[s] = i + 1;
+                    *handle = (int32_t)(SESSION_BASE + s);
+                    return 0;
+                }
     return ERR_RESOURCE;
 }
 
-int32_t pi743_close(uint32_t h) { CARD(h); return 0; }
+int32_t pi743_close(uint32_t h) { CARD(h); sessions[h - SESSION_BASE] = 0; return 0; }
 int32_t pi743_Reset(uint32_t h) { CARD(h); power_on(c); return 0; }
 
 int32_t pi743_self_test(uint32_t h, int32_t *result, char *message)

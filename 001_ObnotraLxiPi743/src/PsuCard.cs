@@ -135,10 +135,10 @@ namespace Obnotra.Lxi.Pi743
                 // access the caller asked for.
                 base.Open(AccessType.AccessWaitPermission | AccessType.AccessExclusive);
 
-                // Only a single exclusive or wait-permission flag takes the Init path; any other
-                // value, including the default combination of both flags, takes the reservation
-                // branch.
-                if ((access == AccessType.AccessExclusive) || (access == AccessType.AccessWaitPermission))
+                // A PXI card always gets its handle from Init. On a chassis only a single exclusive
+                // or wait-permission flag takes the Init path; any other value, including the
+                // default combination of both flags, takes the reservation branch.
+                if (this.PsuManager.IsPxiDevice() || (access == AccessType.AccessExclusive) || (access == AccessType.AccessWaitPermission))
                 {
                     this.PsuManager.Init(this.visaResource, false, false, out this.cardId);
                 }
