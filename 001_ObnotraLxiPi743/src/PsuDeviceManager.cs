@@ -56,18 +56,17 @@ namespace Obnotra.Lxi.Pi743
             devices = new UInt32[MAX_NUMBER_OF_CARDS];
             
             // On the local bus the native call fills the caller's arrays in place. Over the
-            // network only the first count entries are copied in, so the arrays must already be at
-            // least count long.
+            // network only the entries that fit the arrays are copied in.
             FindInstruments(buses, devices, out cardcount);
 
             if (cardcount > MAX_NUMBER_OF_CARDS)
             {
                 // FindInstruments may report more cards than the 100 slots allocated; the arrays
-                // are grown to the reported count so the loop below can index every card. Slots
-                // past the first 100 keep the value zero, because they are filled only after the
-                // native or remote call has returned.
+                // are grown to the reported count and filled again, so the loop below reads every
+                // card.
                 Array.Resize<UInt32>(ref buses, (int)cardcount);
                 Array.Resize<UInt32>(ref devices, (int)cardcount);
+                FindInstruments(buses, devices, out cardcount);
             }
 
             for (int i = 0; i < cardcount; i++)
@@ -1584,11 +1583,11 @@ namespace Obnotra.Lxi.Pi743
 
                     if (status == NativeMethods.STATUS_OK)
                     {
-                        // Array.Copy throws if the reported count is larger than either the reply
-                        // arrays or the caller's arrays.
+                        // The chassis returns no more entries than the arrays hold, and the count
+                        // of all the cards, which may be larger.
                         count = (uint)returnVal[3];
-                        Array.Copy((UInt32[])returnVal[1], buslist, count);
-                        Array.Copy((UInt32[])returnVal[2], devicelist, count);
+                        Array.Copy((UInt32[])returnVal[1], buslist, Math.Min(count, (uint)buslist.Length));
+                        Array.Copy((UInt32[])returnVal[2], devicelist, Math.Min(count, (uint)devicelist.Length));
                     }
                 }
             }
