@@ -34,7 +34,7 @@ enum {
     GetPowerSupplyStatus, GetTrigger, GetTriggerCurrent, GetTriggerStatus, GetTriggerVoltage, Init,
     MemoryTest, ReadCapturedCurrent, ReadCapturedVoltage, ReadCurrentCalValues, ReadID,
     ReadMaximumPower, ReadVoltageCalValues, Reset, SelfTest, SetAddressCounter, SetClockDivider,
-    SetOutputAll, SetOuputConnection, SetOutputCurrentLimit, SetOutputVoltage, SetPowerSupplyStatus,
+    SetOutputAll, SetOutputConnection, SetOutputCurrentLimit, SetOutputVoltage, SetPowerSupplyStatus,
     SetSoftwareTrigger, SetTrigger, SetTriggerCurrent, SetTriggerVoltage, StoreCurrentCalValues,
     StoreVoltageCalValues, WriteMaximumPower, FindInstruments, FindInstrumentsRsrc, IsStabilized,
     WaitForStabilized, WriteId, WriteMemory, ReadAdc, ReadCurrentDac, ReadEeprom, ReadOutputDac,
@@ -180,7 +180,7 @@ static void handle(reader_t *r, writer_t *w, uint32_t *reserved)
     case IsStabilized: GET(pi743_IsStabilized, i32, put_b); break;
     case SetAddressCounter: SET(pi743_SetAddressCounter, get_u32); break;
     case SetClockDivider: SET(pi743_SetClockDivider, get_u32); break;
-    case SetOuputConnection: SET(pi743_SetOutputConnection, get_u32); break;
+    case SetOutputConnection: SET(pi743_SetOutputConnection, get_u32); break;
     case SetPowerSupplyStatus: SET(pi743_SetPowerSupplyStatus, get_u32); break;
     case WaitForStabilized: SET(pi743_WaitForStabilized, get_u32); break;
     case WriteId: SET(pi743_WriteID, get_u32); break;

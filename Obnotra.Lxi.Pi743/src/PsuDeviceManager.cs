@@ -1320,7 +1320,7 @@ namespace Obnotra.Lxi.Pi743
             {
                 lock (this)
                 {
-                    Stream.SendMessage(FunctionId.SetOuputConnection, cardHandle, connection);
+                    Stream.SendMessage(FunctionId.SetOutputConnection, cardHandle, connection);
                     Object[] returnVal = Stream.ReceiveMessage();
                     status = (int)returnVal[0];
                 }

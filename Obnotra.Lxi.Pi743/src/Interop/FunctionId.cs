@@ -41,11 +41,7 @@ namespace Obnotra.Lxi.Pi743.Interop
     SetAddressCounter,
     SetClockDivider,
     SetOutputAll,
-    /// <summary>
-    /// The name is spelled SetOuputConnection here while NativeMethods uses SetOutputConnection, so
-    /// text lookups between the two names will not match.
-    /// </summary>
-    SetOuputConnection,
+    SetOutputConnection,
     SetOutputCurrentLimit,
     SetOutputVoltage,
     SetPowerSupplyStatus,
