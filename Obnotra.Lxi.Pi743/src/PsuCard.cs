@@ -21,7 +21,7 @@ namespace Obnotra.Lxi.Pi743
         /// </summary>        
         private readonly string visaResource;
 
-        private PsuChannel psu;
+        private PsuChannel psuChannel;
         private PsuCalibration psuCalibration;
         private PsuTriggering psuTriggering;
         #endregion
@@ -73,7 +73,7 @@ namespace Obnotra.Lxi.Pi743
                 // Close in the finally block actually releases the handle.
                 cardOpened = true;
                 cardInfo = new PsuCardInfo(this, bus, device, (int)deviceManager.ReadID((uint)this.cardId));
-                psu = new PsuChannel(this);
+                psuChannel = new PsuChannel(this);
                 psuCalibration = new PsuCalibration(this);
                 psuTriggering = new PsuTriggering(this);
             }
@@ -179,7 +179,7 @@ namespace Obnotra.Lxi.Pi743
         /// </summary>
         public PsuChannel Channel
         {
-            get { return this.psu; }
+            get { return this.psuChannel; }
         }
 
         /// <summary>

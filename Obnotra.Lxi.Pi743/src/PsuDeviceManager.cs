@@ -802,14 +802,14 @@ namespace Obnotra.Lxi.Pi743
         {
             Int32 status = NativeMethods.STATUS_OK;
             Object[] returnVal;
-            uint supply = 0;
+            uint src = 0;
             uint act = 0;
             uint lev = 0;
             uint mod = 0;
 
             if (IsPxiDevice())
             {
-                status = NativeMethods.GetTrigger(cardHandle, out supply, out act, out lev, out mod);
+                status = NativeMethods.GetTrigger(cardHandle, out src, out act, out lev, out mod);
             }
             else
             {
@@ -821,7 +821,7 @@ namespace Obnotra.Lxi.Pi743
 
                     if (status == NativeMethods.STATUS_OK)
                     {
-                        supply = (uint)returnVal[1];
+                        src = (uint)returnVal[1];
                         act = (uint)returnVal[2];
                         lev = (uint)returnVal[3];
                         mod = (uint)returnVal[4];
@@ -832,7 +832,7 @@ namespace Obnotra.Lxi.Pi743
             PsuException.TestReturnCode(status, this, cardHandle);
             // The enums are assigned only after TestReturnCode, so a failing call that throws
             // never assigns them.
-            source = (TriggerSource)supply;
+            source = (TriggerSource)src;
             action = (TriggerAction)act;
             level = (TriggerLevel)lev;
             mode = (TriggerMode)mod;

@@ -28,8 +28,8 @@ namespace PowerSupplySFP
         private GroupBox groupBoxCurrent;
         private GroupBox groupBoxSettings;
         private ColumnHeader columnHeaderVoltage;
-        private ColumnHeader columnHeaderAddress;
-        private ColumnHeader columnHeaderAddres;
+        private ColumnHeader columnHeaderVoltageAddress;
+        private ColumnHeader columnHeaderCurrentAddress;
         private ColumnHeader columnHeaderCurrent;
 
         /// <summary>
@@ -85,8 +85,8 @@ namespace PowerSupplySFP
             this.groupBoxCurrent = new System.Windows.Forms.GroupBox();
             this.groupBoxSettings = new System.Windows.Forms.GroupBox();
             this.columnHeaderVoltage = new System.Windows.Forms.ColumnHeader();
-            this.columnHeaderAddress = new System.Windows.Forms.ColumnHeader();
-            this.columnHeaderAddres = new System.Windows.Forms.ColumnHeader();
+            this.columnHeaderVoltageAddress = new System.Windows.Forms.ColumnHeader();
+            this.columnHeaderCurrentAddress = new System.Windows.Forms.ColumnHeader();
             this.columnHeaderCurrent = new System.Windows.Forms.ColumnHeader();
             ((System.ComponentModel.ISupportInitialize)(this.nudStart)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.nudCount)).BeginInit();
@@ -171,7 +171,7 @@ namespace PowerSupplySFP
             // listViewVoltage
             // 
             this.listViewVoltage.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] {
-            this.columnHeaderAddress,
+            this.columnHeaderVoltageAddress,
             this.columnHeaderVoltage});
             this.listViewVoltage.FullRowSelect = true;
             this.listViewVoltage.HeaderStyle = System.Windows.Forms.ColumnHeaderStyle.Nonclickable;
@@ -185,7 +185,7 @@ namespace PowerSupplySFP
             // listViewCurrent
             // 
             this.listViewCurrent.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] {
-            this.columnHeaderAddres,
+            this.columnHeaderCurrentAddress,
             this.columnHeaderCurrent});
             this.listViewCurrent.HeaderStyle = System.Windows.Forms.ColumnHeaderStyle.Nonclickable;
             this.listViewCurrent.Location = new System.Drawing.Point(11, 74);
@@ -238,13 +238,13 @@ namespace PowerSupplySFP
             this.columnHeaderVoltage.TextAlign = System.Windows.Forms.HorizontalAlignment.Center;
             this.columnHeaderVoltage.Width = 75;
             // 
-            // columnHeaderAddress
+            // columnHeaderVoltageAddress
             // 
-            this.columnHeaderAddress.Text = "Address";
+            this.columnHeaderVoltageAddress.Text = "Address";
             // 
-            // columnHeaderAddres
+            // columnHeaderCurrentAddress
             // 
-            this.columnHeaderAddres.Text = "Address";
+            this.columnHeaderCurrentAddress.Text = "Address";
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(411, 372);

@@ -86,7 +86,7 @@ namespace Obnotra.Lxi.Pi743.Interop
     internal static extern Int32 GetPowerSupplyStatus(UInt32 cardHandle, out UInt32 psstatus);
 
     [DllImport(LIBRARYNAME, EntryPoint = FUNCPREFIX + "GetTrigger", CallingConvention = CallingConvention.Winapi)]
-    internal static extern Int32 GetTrigger(UInt32 cardHandle, out UInt32 source, out UInt32 destination, out UInt32 level, out UInt32 mode);
+    internal static extern Int32 GetTrigger(UInt32 cardHandle, out UInt32 source, out UInt32 action, out UInt32 level, out UInt32 mode);
 
     [DllImport(LIBRARYNAME, EntryPoint = FUNCPREFIX + "GetTriggerCurrent", CallingConvention = CallingConvention.Winapi)]
     internal static extern Int32 GetTriggerCurrent(UInt32 cardHandle, out Double current);
