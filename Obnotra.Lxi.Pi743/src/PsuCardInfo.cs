@@ -1,6 +1,6 @@
 namespace Obnotra.Lxi.Pi743
 {
-#pragma warning disable 1591, 1591, 1573
+#pragma warning disable 1591, 1573
 
     #region Using
 
@@ -70,7 +70,7 @@ namespace Obnotra.Lxi.Pi743
             // the caller's StringBuilder.
             bool result = false;
             ((PsuCard)card).PreAction();            
-            ((PsuCard)card).PsuManager.SelfTest((uint)((PsuCard)card).Info.Id, out result, errorMessage);
+            ((PsuCard)card).PsuManager.SelfTest((uint)card.Info.Id, out result, errorMessage);
             return result;
         }
 
@@ -130,7 +130,7 @@ namespace Obnotra.Lxi.Pi743
             // values above int.MaxValue become negative.
             _expectedData = new uint[errRequested];
             
-            ((PsuCard)card).PsuManager.MemoryTest((uint)((PsuCard)card).Info.Id, errRequested, ref _errorAddress, ref _errorData, ref _expectedData, ref _foundErrors);
+            ((PsuCard)card).PsuManager.MemoryTest((uint)card.Info.Id, errRequested, ref _errorAddress, ref _errorData, ref _expectedData, ref _foundErrors);
             foundErrors = (int)_foundErrors;
             // The copies assume foundErrors never exceeds errRequested; a larger count would
             // overrun the caller's arrays.

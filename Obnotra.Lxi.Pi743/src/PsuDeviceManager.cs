@@ -1690,12 +1690,7 @@ namespace Obnotra.Lxi.Pi743
             }
             
             PsuException.TestReturnCode(status, this, cardHandle);
-            if (IsStable != 0)
-            {
-                return true;
-            }
-
-            return false;
+            return IsStable != 0;
         }
 
         internal void WriteMemory(uint cardHandle, uint[] memoryData)

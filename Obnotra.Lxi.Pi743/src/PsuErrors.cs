@@ -88,9 +88,9 @@ namespace Obnotra.Lxi.Pi743
         /// <conditionalFilter_Visibility/>  
         public static bool IsError(int code)
         {
-            // The initial value is discarded; only whether the lookup succeeds matters, so codes
-            // missing from the table are not treated as errors.
-            string message = String.Empty;
+            // Only whether the lookup succeeds matters, so codes missing from the table are not
+            // treated as errors.
+            string message;
             return errors.TryGetValue(code, out message);
         }
     }

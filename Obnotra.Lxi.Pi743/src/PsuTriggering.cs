@@ -80,7 +80,7 @@ namespace Obnotra.Lxi.Pi743
         {
             // Any nonzero status counts as triggered or pending, so the exact status code is
             // folded into a bool and lost.
-            return (card.PsuManager.GetTriggerStatus((UInt32)card.Info.Id) == 0 ? false : true);
+            return card.PsuManager.GetTriggerStatus((UInt32)card.Info.Id) != 0;
         }
 
         /// <summary>

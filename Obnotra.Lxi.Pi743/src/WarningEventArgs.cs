@@ -1,7 +1,5 @@
 #region Usings
 using System;
-
-using Obnotra.Lxi.Pi743.Interop;
 #endregion Usings
 
 namespace Obnotra.Lxi.Pi743

@@ -304,7 +304,7 @@ namespace PowerSupplySFP
                     // The address column is start plus the row index: start 100 with count 3 gives
                     // 100, 101, 102. The "00.000" format pads to two integer digits, so 5.2 shows
                     // as "05.200 V".
-                    String[] str = new String[] { ((int)(i + start)).ToString(), String.Format("{0:00.000} V", voltage[i]) };
+                    String[] str = new String[] { (i + start).ToString(), String.Format("{0:00.000} V", voltage[i]) };
                     ListViewItem lvi = new ListViewItem(str);
                     listViewVoltage.Items.Add(lvi);
 
@@ -332,7 +332,7 @@ namespace PowerSupplySFP
                 for (int i = 0; i < current.Length; i++)
                 {
                     // Current uses "0.000" with no padding, so 1.5 shows as "1.500 A".
-                    String[] str = new String[] { ((int)(i + start)).ToString(), String.Format("{0:0.000} A", current[i]) };
+                    String[] str = new String[] { (i + start).ToString(), String.Format("{0:0.000} A", current[i]) };
                     ListViewItem lvi = new ListViewItem(str);
                     listViewCurrent.Items.Add(lvi);
                 }

@@ -1,6 +1,6 @@
 namespace Obnotra.Lxi.Pi743.LowLevel
 {
-#pragma warning disable 1591, 1591, 1573, 1591, 1591
+#pragma warning disable 1591, 1573
 
     #region Using
 
